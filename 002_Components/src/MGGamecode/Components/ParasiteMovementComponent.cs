@@ -1,0 +1,9 @@
+using Microsoft.Xna.Framework;
+
+namespace MGGamecode.Components
+{
+    public class ParasiteMovementComponent : MovementComponent
+    {
+        public Vector2 Target { get; set; }
+    }
+}
