@@ -61,6 +61,8 @@ namespace MGGamecode {
 
         Player player;
 
+        bool gameOver;
+
         public Main(GraphicsDeviceManager graphics, ContentManager content) {
             this.graphics = graphics;
             this.content = content;
@@ -236,7 +238,7 @@ namespace MGGamecode {
             GamePadState gamePadState = GamePad.GetState(PlayerIndex.One);
             KeyboardState keyboardState = Keyboard.GetState();
 
-            if (gamePadState.Buttons.Back == ButtonState.Pressed || keyboardState.IsKeyDown(Keys.Escape)) {
+            if (gameOver || gamePadState.Buttons.Back == ButtonState.Pressed || keyboardState.IsKeyDown(Keys.Escape)) {
                 return false;
             }
 
@@ -347,7 +349,7 @@ namespace MGGamecode {
         // Event handlers
 
         private void OnGameOver(object sender, EventArgs eventArgs) {
-
+            gameOver = true;
         }
 
         // Private methods
