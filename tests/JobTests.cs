@@ -70,6 +70,10 @@ namespace Tests
             Assert.Equal(2500, objects[1].GetFirstComponent<EnemySpawnerComponent>().CoolDown);
             Assert.Single(objects[2].Components.OfType<SpriteComponent>());
             Assert.Equal(2, objects[2].Components.Count);
+
+            level.Load("jobs");
+            Assert.Equal(100, level.TotalHealth);
+            Assert.Single(level.NucleusComponents);
         }
 
         [Fact]

@@ -142,6 +142,8 @@ namespace MGGamecode
             this.entities.Clear();
             this.mapTiles = null;
             this.mapSize = new Point();
+            this.NucleusComponents.Clear();
+            this.TotalHealth = 0;
         }
 
         public void Draw(SpriteBatch spriteBatch, int timePassed)
