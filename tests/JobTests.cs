@@ -192,9 +192,14 @@ namespace Tests
             var main = fixture.NewMain();
             Tick(main, 2400);
             Assert.DoesNotContain(main.Entities, e => e.GetFirstComponent<EnemyComponent>() != null);
+            var template = main.Entities.First(e => e.GetFirstComponent<EnemySpawnerComponent>() != null);
+            var copy = new Entity();
+            copy.AddComponent(template.GetFirstComponent<TransformComponent>());
+            copy.AddComponent(template.GetFirstComponent<EnemySpawnerComponent>());
+            main.Entities.Add(copy);
             Tick(main, 200);
             var enemies = main.Entities.Where(e => e.GetFirstComponent<EnemyComponent>() != null).ToList();
-            Assert.Equal(2, enemies.Count);
+            Assert.Equal(3, enemies.Count);
             Assert.All(enemies, e => Assert.True(e.GetFirstComponent<ChasingMovementComponent>() != null || e.GetFirstComponent<ParasiteMovementComponent>() != null));
         }
 

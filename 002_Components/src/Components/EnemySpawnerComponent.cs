@@ -29,7 +29,7 @@ namespace MGGamecode.Components
 
         public override EnemySpawnerComponent Clone()
         {
-            return new EnemySpawnerComponent(CoolDown, Active);
+            return new EnemySpawnerComponent(CoolDown, Active) { MaxChasingEnemies = MaxChasingEnemies, MaxParasiteEnemies = MaxParasiteEnemies };
         }
     }
 }
