@@ -260,6 +260,12 @@ namespace Tests
             entity.RemoveComponent(movement);
             Assert.Same(gravity, entity.GetFirstComponent<MovementComponent>());
 
+            var player = new Player(tiles, tiles, tiles, Vector2.Zero, null);
+            gravity.Gravity = 0.5f;
+            Assert.Equal(0.5f, Assert.IsType<GravityComponent>(entity.AddComponent<MovementComponent>(gravity)).Gravity);
+            Assert.Same(player, Assert.IsType<ChasingMovementComponent>(entity.AddComponent<MovementComponent>(new ChasingMovementComponent { Player = player })).Player);
+            Assert.Equal(Vector2.One, Assert.IsType<ParasiteMovementComponent>(entity.AddComponent<MovementComponent>(new ParasiteMovementComponent { Target = Vector2.One })).Target);
+
             var first = new Entity();
             var second = new Entity();
             var child = new Entity();

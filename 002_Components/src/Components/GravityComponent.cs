@@ -16,5 +16,10 @@ namespace MGGamecode.Components
         {
             Direction = new Vector2(0, Gravity);
         }
+
+        public override MovementComponent Clone()
+        {
+            return new GravityComponent { Direction = Direction, Gravity = Gravity };
+        }
     }
 }

@@ -31,5 +31,9 @@ namespace MGGamecode.Components
         {
         }
 
+        public override MovementComponent Clone()
+        {
+            return new ChasingMovementComponent { Direction = Direction, Player = Player };
+        }
     }
 }
