@@ -21,7 +21,7 @@ namespace MGGamecode.Components
 
         public override AimComponent Clone()
         {
-            return new AimComponent(Direction);
+            return new AimComponent(Direction) { VisualDirection = VisualDirection, GunOffset = GunOffset };
         }
     }
 }
