@@ -89,7 +89,8 @@ namespace MGGamecode.GameSystems
         {
             var transform = entity.GetFirstComponent<TransformComponent>();
             var parasit = entity.GetFirstComponent<ParasiteMovementComponent>();
-            var directionToPlayer = Vector2.Normalize(parasit.Target - transform.Position) * enemyComponent.Speed;
+            var toTarget = parasit.Target - transform.Position;
+            var directionToPlayer = toTarget == Vector2.Zero ? Vector2.Zero : Vector2.Normalize(toTarget) * enemyComponent.Speed;
             return directionToPlayer;
         }
 
