@@ -10,12 +10,12 @@ namespace MGFramework
         [STAThread]
         static void Main()
         {
-			Assembly game = System.Reflection.Assembly.GetEntryAssembly();
-			String dir = Path.GetDirectoryName(game.Location);
+			Assembly assembly = Assembly.GetEntryAssembly();
+			String dir = Path.GetDirectoryName(assembly.Location);
 		   	Directory.SetCurrentDirectory(dir);
-            using (MainGame game2 = new MainGame())
+            using (MainGame game = new MainGame())
             {
-                game2.Run();
+                game.Run();
             }
         }
     }
