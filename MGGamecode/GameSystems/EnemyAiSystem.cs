@@ -48,10 +48,10 @@ namespace MGGamecode.GameSystems
                 chasingMovement.Direction = CalculateChasingMovement(enemyComponent, entity, chasingMovement.Player);
             }
 
-            var paraitMovement = entity.GetFirstComponent<ParasiteMovementComponent>();
-            if (paraitMovement != null)
+            var parasiteMovement = entity.GetFirstComponent<ParasiteMovementComponent>();
+            if (parasiteMovement != null)
             {
-                paraitMovement.Direction = CalculateParasiteMovement(enemyComponent, entity);
+                parasiteMovement.Direction = CalculateParasiteMovement(enemyComponent, entity);
             }
         }
 
@@ -66,32 +66,28 @@ namespace MGGamecode.GameSystems
 
             var directionToPlayer = Vector2.Normalize((playerPos + new Vector2( 24, 24)) - (pos + new Vector2(16,16))) * enemyComponent.Speed;
 
-            var randomVector = Rotate(directionToPlayer, CalculateRandomDeviation());
-
-            return randomVector;
+            return Rotate(directionToPlayer, CalculateRandomDeviation());
         }
 
         private static System.Random randomizer = new System.Random();
         private static float CalculateRandomDeviation()
         {
-            var r = randomizer.Next(90) * 0.017453292f;
-            return r;
+            return randomizer.Next(90) * (MathHelper.Pi / 180);
         }
 
         private static Vector2 Rotate(Vector2 vector, float radians)
         {
-            var res = (vector.X * (float)Math.Cos(radians)) - (vector.Y * (float)Math.Sin(radians));
-            var res2 = (vector.X * (float)Math.Sin(radians)) + (vector.Y * (float)Math.Cos(radians));
-            return new Vector2(res, res2);
+            var x = (vector.X * (float)Math.Cos(radians)) - (vector.Y * (float)Math.Sin(radians));
+            var y = (vector.X * (float)Math.Sin(radians)) + (vector.Y * (float)Math.Cos(radians));
+            return new Vector2(x, y);
         }
 
         private static Vector2 CalculateParasiteMovement(EnemyComponent enemyComponent, Entity entity)
         {
             var transform = entity.GetFirstComponent<TransformComponent>();
-            var parasit = entity.GetFirstComponent<ParasiteMovementComponent>();
-            var toTarget = parasit.Target - transform.Position;
-            var directionToPlayer = toTarget == Vector2.Zero ? Vector2.Zero : Vector2.Normalize(toTarget) * enemyComponent.Speed;
-            return directionToPlayer;
+            var parasite = entity.GetFirstComponent<ParasiteMovementComponent>();
+            var toTarget = parasite.Target - transform.Position;
+            return toTarget == Vector2.Zero ? Vector2.Zero : Vector2.Normalize(toTarget) * enemyComponent.Speed;
         }
 
         public override void Render(Entity entity, int timePassed, Vector2 offset)
