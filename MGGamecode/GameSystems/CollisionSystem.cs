@@ -75,16 +75,16 @@ namespace MGGamecode.GameSystems
             for (var i = 0; i < colliders.Count; i++)
             {
                 var ci = colliders[i];
-                var top1 = (int)(ci.Component.Area.X + ci.Transform.Position.X);
-                var left1 = (int)(ci.Component.Area.Y + ci.Transform.Position.Y);
-                var rec1 = new Microsoft.Xna.Framework.Rectangle(top1, left1, ci.Component.Area.Width, ci.Component.Area.Height);
+                var left1 = (int)(ci.Component.Area.X + ci.Transform.Position.X);
+                var top1 = (int)(ci.Component.Area.Y + ci.Transform.Position.Y);
+                var rec1 = new Microsoft.Xna.Framework.Rectangle(left1, top1, ci.Component.Area.Width, ci.Component.Area.Height);
 
                 for (var j = i + 1; j < colliders.Count; j++)
                 {
                     var cj = colliders[j];
-                    var top2 = (int)(cj.Component.Area.X + cj.Transform.Position.X);
-                    var left2 = (int)(cj.Component.Area.Y + cj.Transform.Position.Y);
-                    var rec2 = new Microsoft.Xna.Framework.Rectangle(top2, left2, cj.Component.Area.Width, cj.Component.Area.Height);
+                    var left2 = (int)(cj.Component.Area.X + cj.Transform.Position.X);
+                    var top2 = (int)(cj.Component.Area.Y + cj.Transform.Position.Y);
+                    var rec2 = new Microsoft.Xna.Framework.Rectangle(left2, top2, cj.Component.Area.Width, cj.Component.Area.Height);
 
                     if (rec1.Intersects(rec2))
                     {
