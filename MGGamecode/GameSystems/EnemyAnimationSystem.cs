@@ -62,11 +62,6 @@ namespace MGGamecode.GameSystems
 
         public override void Update(Entity entity, int timePassed)
         {
-            var animationComponent = entity.GetFirstComponent<AnimationComponent>();
-            var spriteComponent = entity.GetFirstComponent<SpriteComponent>();
-            var enemyComponent = entity.GetFirstComponent<EnemyComponent>();
-
-
             var enemyMovement = entity.GetFirstComponent<MovementComponent>();
 
             if (entity.HasChildren)
