@@ -53,7 +53,7 @@ namespace MGGamecode.GameSystems
 			}
 
 			// Speed = pix/sec 
-			float timeElapsed = (float)timePassed / 1000.0f; // Time elapsed
+			float timeElapsed = timePassed / 1000.0f; // Time elapsed
 			totDirection *= timeElapsed * this.speedMultiplier; // Multiply with speed
 
 			var colliderComponents = entity.GetComponents<CollisionComponent>();
@@ -244,9 +244,7 @@ namespace MGGamecode.GameSystems
 
 		private IEnumerable<Entity> GetTileEntitiesInArea(Rectangle newArea)
 		{
-			var tileEntities = level.GetTilesInArea(newArea);
-
-			return tileEntities;
+			return level.GetTilesInArea(newArea);
 		}
 
 		private bool Collides(Rectangle area, IEnumerable<Entity> tileEntities, PlayerReferenceComponent player, Side side, bool enableCallback = false)
