@@ -219,9 +219,9 @@ namespace MGGamecode.GameSystems
 				// If was sucking, stop it
 				if (weaponry.SuckTarget != null)
 				{
-					foreach (var i in weaponry.SuckTarget)
+					foreach (var target in weaponry.SuckTarget)
 					{
-						var moveComp = i.GetFirstComponent<MovementComponent>();
+						var moveComp = target.GetFirstComponent<MovementComponent>();
 						if (moveComp != null)
 						{
 							moveComp.Direction = Vector2.Zero;
@@ -367,12 +367,12 @@ namespace MGGamecode.GameSystems
 				var enemy = entity.GetFirstComponent<EnemyComponent>();
 				if (enemy == null)
 					return false;
-				var transForm = entity.GetFirstComponent<TransformComponent>();
-				if (transForm == null)
+				var transform = entity.GetFirstComponent<TransformComponent>();
+				if (transform == null)
 					return false;
 
 				// Is in range (use center point)
-				var direction = transForm.Position + new Vector2(16, 16) - position;
+				var direction = transform.Position + new Vector2(16, 16) - position;
 				float distance = direction.Length();
 
 				// Always absorb when close enough
@@ -396,9 +396,9 @@ namespace MGGamecode.GameSystems
 			if (candidates.Count > 1)
 				return candidates.OrderBy(entity =>
 				{
-					var transForm = entity.GetFirstComponent<TransformComponent>();
+					var transform = entity.GetFirstComponent<TransformComponent>();
 
-					var direction = transForm.Position + new Vector2(16, 16) - position;
+					var direction = transform.Position + new Vector2(16, 16) - position;
 					float distance = direction.Length();
 
 					return distance;
