@@ -131,7 +131,7 @@ namespace MGGamecode.GameSystems
             spawner.SpawnTimer = spawner.CoolDown;
             Entity enemy = SpawnEntity<ParasiteMovementComponent>(transform);
             ParasiteMovementComponent movement = enemy.GetFirstComponent<ParasiteMovementComponent>();
-            movement.Target = GetRandomNucleusposition(nucleusList);
+            movement.Target = GetRandomNucleusPosition(nucleusList);
             EnemyComponent enemyComponent = enemy.GetFirstComponent<EnemyComponent>();
             enemyComponent.Speed = 0.5f;
             SpriteComponent sprite = enemy.GetFirstComponent<SpriteComponent>();
@@ -154,7 +154,7 @@ namespace MGGamecode.GameSystems
             enemy.AddChild(child);
         }
 
-        private Vector2 GetRandomNucleusposition(List<NucleusComponent> components)
+        private Vector2 GetRandomNucleusPosition(List<NucleusComponent> components)
         {
             return components[randomizer.Next(components.Count)%components.Count].Position;
         }

@@ -69,14 +69,14 @@ namespace MGGamecode.GameSystems
                 return;
             }
 
-            ParasiteMovementComponent target = component.OwningEnemy.GetFirstComponent<ParasiteMovementComponent>();
-            if (target != null)
+            ParasiteMovementComponent movement = component.OwningEnemy.GetFirstComponent<ParasiteMovementComponent>();
+            if (movement != null)
             {
-                target.Target = GetRandomNucleusposition(nucleusList);
+                movement.Target = GetRandomNucleusPosition(nucleusList);
             }
         }
 
-        private Vector2 GetRandomNucleusposition(List<NucleusComponent> components)
+        private Vector2 GetRandomNucleusPosition(List<NucleusComponent> components)
         {
             return components[randomizer.Next(components.Count) % components.Count].Position;
         }
