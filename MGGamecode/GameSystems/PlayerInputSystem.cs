@@ -32,7 +32,7 @@ namespace MGGamecode.GameSystems
             InputReceiverComponent inputComponent = entity.GetFirstComponent<InputReceiverComponent>();
             Vector2 direction = new Vector2();
 
-            float analogTresh = 0.25f;
+            float analogThreshold = 0.25f;
             float entitySpeed = 2.0f;
 
             GamePadState gamePadState = GamePad.GetState(PlayerIndex.One);
@@ -41,12 +41,12 @@ namespace MGGamecode.GameSystems
             float leftAnalogX = gamePadState.ThumbSticks.Left.X;
             
             //Keyboard
-            if (keyboardState.IsKeyDown(Keys.Left) || leftAnalogX <= -analogTresh*2)
+            if (keyboardState.IsKeyDown(Keys.Left) || leftAnalogX <= -analogThreshold*2)
             {
                 //Left
                 leftAnalogX = -1.0f;
             }
-            else if (keyboardState.IsKeyDown(Keys.Right) || leftAnalogX >= analogTresh*2)
+            else if (keyboardState.IsKeyDown(Keys.Right) || leftAnalogX >= analogThreshold*2)
             {
                 //Right
                 leftAnalogX = 1.0f;
@@ -56,11 +56,11 @@ namespace MGGamecode.GameSystems
                 leftAnalogX = 0.0f;
             }
             //Gamepad
-            if (leftAnalogX < -analogTresh)
+            if (leftAnalogX < -analogThreshold)
             {
                 direction = new Vector2(leftAnalogX, direction.Y);
             }
-            else if (leftAnalogX > analogTresh)
+            else if (leftAnalogX > analogThreshold)
             {
                 direction = new Vector2(leftAnalogX, direction.Y);
             }
@@ -95,12 +95,12 @@ namespace MGGamecode.GameSystems
 
             //update aim direction
             float leftAnalogY = -gamePadState.ThumbSticks.Left.Y;
-            if (keyboardState.IsKeyDown(Keys.Up) || leftAnalogY <= -analogTresh * 2)
+            if (keyboardState.IsKeyDown(Keys.Up) || leftAnalogY <= -analogThreshold * 2)
             {
                 //Up
                 leftAnalogY = -1.0f;
             }
-            else if (keyboardState.IsKeyDown(Keys.Down) || leftAnalogY >= analogTresh * 2)
+            else if (keyboardState.IsKeyDown(Keys.Down) || leftAnalogY >= analogThreshold * 2)
             {
                 //Down
                 leftAnalogY = 1.0f;
