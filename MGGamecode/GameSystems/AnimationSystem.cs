@@ -28,15 +28,15 @@ namespace MGGamecode.GameSystems
 
 		public override void Update(Entity entity, int timePassed)
 		{
-			var c = entity.GetFirstComponent<AnimationComponent>();
+			var animation = entity.GetFirstComponent<AnimationComponent>();
 
-			if (!c.Active)
+			if (!animation.Active)
 			{
 				return;
 			}
 
 			List<Microsoft.Xna.Framework.Rectangle> current;
-			if (!c.Animations.TryGetValue(c.Current, out current))
+			if (!animation.Animations.TryGetValue(animation.Current, out current))
 			{
 				return;
 			}
@@ -46,29 +46,29 @@ namespace MGGamecode.GameSystems
 				return;
 			}
 
-			c.Timer -= timePassed;
-			if (c.Timer <= 0 && current.Count > 1)
+			animation.Timer -= timePassed;
+			if (animation.Timer <= 0 && current.Count > 1)
 			{
-				while (c.Timer <= 0)
+				while (animation.Timer <= 0)
 				{
-					c.Timer += c.Delay;
+					animation.Timer += animation.Delay;
 				}
-				c.Frame += 1;
-				if (c.OneShot && c.Frame >= current.Count)
+				animation.Frame += 1;
+				if (animation.OneShot && animation.Frame >= current.Count)
 				{
-					c.Frame = 0;
-					c.Active = false;
-					if(c.Callback!=null)
+					animation.Frame = 0;
+					animation.Active = false;
+					if(animation.Callback!=null)
 					{
-						c.Callback(entity,c);
+						animation.Callback(entity,animation);
 					}
 					return;
 				}
-				c.Frame %= current.Count;
+				animation.Frame %= current.Count;
 			}
 
-			var s = entity.GetFirstComponent<SpriteComponent>();
-			s.Area = current[c.Frame%current.Count];
+			var sprite = entity.GetFirstComponent<SpriteComponent>();
+			sprite.Area = current[animation.Frame%current.Count];
 		}
 
 		public override void Render(Entity entity, int timePassed, Microsoft.Xna.Framework.Vector2 offset)
