@@ -166,7 +166,7 @@ namespace MGGamecode
 			Vector2 started = jumping.Direction;
 			Vector2 jumped = inputReceiver.JumpPressed ? new Vector2(0, -jumpSpeedPerSecond) : Vector2.Zero;
 			float passed = timePassed / 1000.0f;
-			float jumpDdecreaseSpeedPerSecond = passed * 10;
+			float jumpDecreaseSpeedPerSecond = passed * 10;
 
 			if (started.Length() < 0.01f && jumped != Vector2.Zero)
 			{
@@ -191,7 +191,7 @@ namespace MGGamecode
 			}
 			else if (started.Y < 0)
 			{
-				started.Y += jumpDdecreaseSpeedPerSecond;
+				started.Y += jumpDecreaseSpeedPerSecond;
 				if (started.Y > 0)
 				{
 					started.Y = 0;
@@ -199,7 +199,7 @@ namespace MGGamecode
 			}
 			else
 			{
-				started.Y -= jumpDdecreaseSpeedPerSecond;
+				started.Y -= jumpDecreaseSpeedPerSecond;
 				if (started.Y < 0)
 				{
 					started.Y = 0;
@@ -212,7 +212,7 @@ namespace MGGamecode
 
 			SpriteComponent playerSprite = Entity.GetFirstComponent<SpriteComponent>();
 			SpriteComponent backpackSprite = Backpack.GetFirstComponent<SpriteComponent>();
-			var playerAnimationType = UpdateAim(timePassed, playerSprite);
+			var weaponAnim = UpdateAim(timePassed, playerSprite);
 			string playerAnim = animation.Current;
 			string backpackAnim = backpackAnimation.Current;
 
@@ -352,42 +352,42 @@ namespace MGGamecode
 							case Direction.Up:
 								{
 									playerAnim = "suckup";
-									playerAnimationType = "suckup";
+									weaponAnim = "suckup";
 								} break;
 							case Direction.UpRight:
 								{
 									playerAnim = "suck";
-									playerAnimationType = "suckupright";
+									weaponAnim = "suckupright";
 								} break;
 							case Direction.Right:
 								{
 									playerAnim = "suck";
-									playerAnimationType = "suckright";
+									weaponAnim = "suckright";
 								} break;
 							case Direction.DownRight:
 								{
 									playerAnim = "suck";
-									playerAnimationType = "suckdownright";
+									weaponAnim = "suckdownright";
 								} break;
 							case Direction.Down:
 								{
 									playerAnim = "suck";
-									playerAnimationType = "suckdown";
+									weaponAnim = "suckdown";
 								} break;
 							case Direction.DownLeft:
 								{
 									playerAnim = "suck";
-									playerAnimationType = "suckdownright";
+									weaponAnim = "suckdownright";
 								} break;
 							case Direction.Left:
 								{
 									playerAnim = "suck";
-									playerAnimationType = "suckright";
+									weaponAnim = "suckright";
 								} break;
 							case Direction.UpLeft:
 								{
 									playerAnim = "suck";
-									playerAnimationType = "suckupright";
+									weaponAnim = "suckupright";
 								} break;
 						}
 					}
@@ -495,7 +495,7 @@ namespace MGGamecode
 				}
 			}
 			animation.Current = playerAnim;
-			weaponAnimation.Current = playerAnimationType;
+			weaponAnimation.Current = weaponAnim;
 			backpackAnimation.Current = backpackAnim;
 		}
 
@@ -645,10 +645,8 @@ namespace MGGamecode
 			return new Vector2(center.X, center.Y) + Position;
 		}
 
-		private void OnCollideWithEntity(EntityCollisionComponent.CollisionInfo self, EntityCollisionComponent.CollisionInfo info)
+		private void OnCollideWithEntity(EntityCollisionComponent.CollisionInfo self, EntityCollisionComponent.CollisionInfo other)
 		{
-			Entity other = self.Entity;
-			Entity self2 = Entity;
 		}
 
 		internal void OnCollideWithTile(CollisionComponent.CollisionInfo self, TileCollisionComponent.CollisionInfo other)
