@@ -27,10 +27,10 @@ namespace MGGamecode.Core
 
         public T AddComponent<T>() where T : IComponent, new()
         {
-            T tmpComponent = new T();
-            this.Components.Add(tmpComponent);
+            T component = new T();
+            this.Components.Add(component);
 
-            return tmpComponent;
+            return component;
         }
 
         public T AddComponent<T>(T template) where T : Component<T>
