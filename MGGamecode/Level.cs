@@ -48,7 +48,7 @@ namespace MGGamecode
             mapTiles = new Entity[mapSize.X, mapSize.Y];
             tileSize = new Point(map.TileWidth, map.TileHeight);
 
-            var packageList = new List<Entity>();
+            var objectEntities = new List<Entity>();
             for (int i = 0; i < map.Layers.Count; ++i)
             {
                 foreach (var tile in map.Layers[i].Tiles)
@@ -66,7 +66,7 @@ namespace MGGamecode
                                 break;
                             case 2:
                                 e = CreateObjectLayerTile(tile);
-                                packageList.Add(e);
+                                objectEntities.Add(e);
                                 break;
                             default:
                                 break;
@@ -75,7 +75,7 @@ namespace MGGamecode
                 }
             }
 
-            return packageList;
+            return objectEntities;
         }
 
         private Entity CreatePlatformTile(TmxLayerTile tile)
