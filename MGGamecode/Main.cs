@@ -358,9 +358,7 @@ namespace MGGamecode {
 
             Vector2 playerCenterPos = player.GetCenterPosition();
 
-            Vector2 scrollPosition = playerCenterPos - new Vector2(ScreenResolution.X, ScreenResolution.Y) / 2;
-
-            return scrollPosition;
+            return playerCenterPos - new Vector2(ScreenResolution.X, ScreenResolution.Y) / 2;
 
         }
 
